@@ -1,0 +1,12 @@
+using System;
+
+namespace Cyritor.Events
+{
+    public class UserUpdateEventArgs : EventArgs
+    {
+        public UserUpdateEventArgs()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace Cyritor.Events
+{
+    public class UserUpdatedEventArgs : EventArgs
+    {
+	}
+}

@@ -1,0 +1,4 @@
+namespace Cyritor.Models
+{
+    public enum Language { English, German }
+}

@@ -1,0 +1,4 @@
+namespace Cyritor.Pagination
+{
+    public enum PaginationButtonType { Prev, Normal, Next }
+}

@@ -1,0 +1,4 @@
+namespace Cyritor.ViewModels
+{
+    public enum ScrollPosition { None, Top, Bottom }
+}

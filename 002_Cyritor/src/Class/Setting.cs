@@ -13,12 +13,12 @@ namespace Cyritor.Class
 
         #region IClientSetting
 
-        public string ApiUrl => "https://api.cyritor.example/api/";
+        public string ApiUrl => Environment.GetEnvironmentVariable("CYRITOR_API_URL") ?? "https://api.cyritor.example/api/";
 
         [DefaultValue("https://internal-web.cyritor.example")]
         public string WebclientUrl {  get; set; }
 
-        public string SyncUrl => "https://sync.cyritor.example/";
+        public string SyncUrl => Environment.GetEnvironmentVariable("CYRITOR_SYNC_URL") ?? "https://sync.cyritor.example/";
 
         [DefaultValue("cache\\")]
         public string CacheFolder { get; set; }

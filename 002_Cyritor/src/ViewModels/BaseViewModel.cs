@@ -1,24 +1,25 @@
+using System.ComponentModel;
 using System.Net.Http;
 using Cyritor.Interface;
 using Cyritor.Models;
 using System.Windows;
-using Cyritor.Helpers;
 using Cyritor.Views;
-using Cyritor.Constants;
 using Cyritor.Shared;
 
-using Cyritor.Service.Client;
 using MongoDB.Bson;
-using Cyritor.Model;
 using System.Net.NetworkInformation;
-using Cyritor.ServiceClient.Helpers;
-using Cyritor.Service.Test;
 
 namespace Cyritor.ViewModels
 {
-    public class BaseViewModel
+    public class BaseViewModel : INotifyPropertyChanged
     {
         protected readonly IAppMain m_appMain;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public BaseViewModel()
+        {
+        }
 		
 		public BaseViewModel(IAppMain appMain)
         {
@@ -28,6 +29,11 @@ namespace Cyritor.ViewModels
         public static string GetCollaboratorName(CollaboratorDto dto)
         {
             return dto.DisplayName;
+        }
+
+        protected void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 	}
 }

@@ -1,0 +1,4 @@
+namespace Cyritor.Class
+{
+    public enum ExportFormat { PNG, PDF, DWG, DXF }
+}

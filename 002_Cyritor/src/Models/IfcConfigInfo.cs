@@ -1,0 +1,8 @@
+namespace Cyritor.Models
+{
+    public class IfcConfigInfo
+    {
+        public string Name { get; set; }
+        public bool ExportLinkedFiles { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cyritor.Models
+{
+    public class ImportProcessResult
+    {
+        public string NewPropertyName { get; set; }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Cyritor.Shared.Enums
+{
+    public enum FileType { Other, Image, Pdf, Dwg, Dxf }
+}

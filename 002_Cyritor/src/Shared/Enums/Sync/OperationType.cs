@@ -1,0 +1,4 @@
+namespace Cyritor.Shared.Enums.Sync
+{
+    public enum OperationType { Create, Update, Delete }
+}

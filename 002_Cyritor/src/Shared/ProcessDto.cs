@@ -1,0 +1,6 @@
+namespace Cyritor.Shared
+{
+    public class ProcessDto
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Cyritor.Shared
+{
+    public class UserDto
+    {
+        public string Id { get; set; }
+    }
+}

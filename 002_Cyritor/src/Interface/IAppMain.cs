@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Cyritor.Class;
 using Cyritor.ViewModels;
 using Cyritor.Models;
 
@@ -29,5 +30,12 @@ namespace Cyritor.Interface
         bool IsExistanceModel();
 
         bool IsSettedHideOther();
+
+        IReadOnlyList<IfcConfigInfo> GetIFCExportConfigurationInfos();
+        event System.EventHandler ViewActivated;
+        string GetProjectName();
+        void SaveIfcFile(ExportModelViewModel model);
+        IReadOnlyList<RevitDocInfo> GetRevitFileInfosInProject(bool includeLinked);
+        string CreatePlan(ExportFormat format);
     }
 }

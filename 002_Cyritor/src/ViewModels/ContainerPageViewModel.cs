@@ -20,6 +20,8 @@ using Cyritor.Events;
 using Cyritor.Services;
 using Cyritor.Shared;
 using Cyritor.Shared.Classes;
+using Cyritor.Shared.Descriptors;
+using Cyritor.Shared.Folder;
 using Cyritor.Views;
 
 namespace Cyritor.ViewModels
@@ -49,6 +51,11 @@ namespace Cyritor.ViewModels
         public    ICommand                      LogoutCommand   { get; }
         public    ICommand                      ModelCommand    { get; }
         public    ICommand                      IssueCommand    { get; }
+        public    SyncService                   SyncService     => m_syncService;
+        public    IReadOnlyList<LabelDto>       DisciplineDtos  { get; private set; }
+        public    IReadOnlyList<LabelDto>       BuildingDtos    { get; private set; }
+        public    IReadOnlyList<LabelDto>       FloorDtos       { get; private set; }
+        public    List<FolderData>              FolderDatas     { get; private set; } = new List<FolderData>();
 
         
         public Visibility ModelLine
@@ -125,6 +132,7 @@ namespace Cyritor.ViewModels
             // Not awaited, so the constructor returns at once and the models page appears only
             // when the request completes.
             LoadModelFiles();
+            LoadLabelsAndFolders();
         }
         
         public void OpenModelPage(object obj)
@@ -133,7 +141,7 @@ namespace Cyritor.ViewModels
             // it.
             if (m_modelPage == null)
             {
-                m_modelPage = new ModelPage_NW(this, m_syncService, Project, m_parent.AppMain);
+                m_modelPage = new ModelPage_NW(this, m_syncService, Project, CyritorViewModel.AppMain);
             }
             SetLine();
             SetContainerLabel();
@@ -145,10 +153,10 @@ namespace Cyritor.ViewModels
         {
             // With no model in the app, a localized warning is shown and SubScene, the label and
             // the indicators stay as they were.
-            if (!m_parent.AppMain.IsExistanceModel()){
+            if (!CyritorViewModel.AppMain.IsExistanceModel()){
                 string header = CyritorViewModel.LanguageResource["Warning"] as string;
                 string content = CyritorViewModel.LanguageResource["NoExistModel"] as string;
-                m_parent.AppMain.EvsazoMessage(header, content);
+                CyritorViewModel.AppMain.EvsazoMessage(header, content);
                 return;
             }
             
@@ -231,6 +239,32 @@ namespace Cyritor.ViewModels
             }
         }
         
+        /// <summary>
+        /// Loads the project's labels and its top folders with their children for the export view
+        /// models; not awaited, like LoadModelFiles.
+        /// </summary>
+        private async Task LoadLabelsAndFolders()
+        {
+            try
+            {
+                var controller = m_syncService.Controller;
+                DisciplineDtos = await controller.GetLabelDtoByProjectIdAsync(LabelType.Discipline, Project.Id);
+                BuildingDtos = await controller.GetLabelDtoByProjectIdAsync(LabelType.Building, Project.Id);
+                FloorDtos = await controller.GetLabelDtoByProjectIdAsync(LabelType.Floor, Project.Id);
+                var folders = await controller.GetDtoByEndpointAsync<IReadOnlyList<FolderDto>>("folder?includeDescendants=true&$filter=isTopLevel eq true");
+                FolderDatas = folders.Select(ToFolderData).ToList();
+            }
+            catch (Exception e)
+            {
+                Log.Error(e.ToString());
+            }
+        }
+
+        private static FolderData ToFolderData(FolderDto folder)
+        {
+            return new FolderData { Id = folder.Id, Name = folder.Name, Children = folder.ChildFolders?.Select(ToFolderData).ToList() };
+        }
+
         private void SetLoadingVisibility()
         {
             LoadingVisibility = IsEnabled ? Visibility.Collapsed : Visibility.Visible;

@@ -2,7 +2,6 @@ using Cyritor.Class;
 using Cyritor.Commands;
 using Cyritor.Controller;
 using Cyritor.Events;
-using Cyritor.Interfaces;
 using Cyritor.Models;
 using Cyritor.Services;
 using Cyritor.Shared;

@@ -7,7 +7,6 @@
  * one-shot dispatcher timer that loads them. The sync service's update event refreshes the dates
  * of matching rows.
  */
-using client_dtos.Dtos;
 using MongoDB.Bson;
 using System;
 using System.Collections.Generic;

@@ -150,7 +150,7 @@ namespace Cyritor.ViewModels
         {
             // Looks up the text for the given resource key and shows it as a message.
             var dept = CyritorViewModel.LanguageResource[resource] as string;
-            m_parent.AppMain.EvsazoMessage("Cyritor", dept);
+            CyritorViewModel.AppMain.EvsazoMessage("Cyritor", dept);
         }
 
         /// <summary>
@@ -168,7 +168,7 @@ namespace Cyritor.ViewModels
             if (project.TrialExpired)
             {
                 var message = CyritorViewModel.LanguageResource["ExpiredProject"] as string;
-                m_parent.AppMain.EvsazoMessage("Cyritor", message);
+                CyritorViewModel.AppMain.EvsazoMessage("Cyritor", message);
                 return;
             }
             try
@@ -189,7 +189,7 @@ namespace Cyritor.ViewModels
                 var message = CyritorViewModel.LanguageResource["ErrorMessage"] as string;
                 // For API errors the exception's own message is shown instead of the generic error
                 // text.
-                m_parent.AppMain.EvsazoMessage(header, apiEx.Message.ToString());
+                CyritorViewModel.AppMain.EvsazoMessage(header, apiEx.Message.ToString());
 
                 Log.Error(apiEx.ToString());
             }
@@ -197,7 +197,7 @@ namespace Cyritor.ViewModels
             {
                 var header = CyritorViewModel.LanguageResource["Error"] as string;
                 var message = CyritorViewModel.LanguageResource["ErrorMessage"] as string;
-                m_parent.AppMain.EvsazoMessage(header, message);
+                CyritorViewModel.AppMain.EvsazoMessage(header, message);
 
                 Log.Error(ex.ToString());
             }

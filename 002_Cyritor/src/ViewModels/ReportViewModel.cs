@@ -19,6 +19,7 @@ using Cyritor.Commands;
 using Cyritor.Models;
 using Cyritor.Shared.Classes;
 using Cyritor.Views;
+using Component = Cyritor.Models.Component;
 
 namespace Cyritor.ViewModels
 {

@@ -31,6 +31,8 @@ namespace Cyritor.Views
         {
             // Uncheck All button when a test case is checked
             m_checkBox.IsChecked = false;
+            if (lv_Test.SelectedItem != null)
+                (DataContext as ReportViewModel).SelectItemCommand.Execute(lv_Test.SelectedItem);
         }
 
         void OnClick(object sender, RoutedEventArgs e)

@@ -10,6 +10,7 @@ using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using DalnoLor.Utils;
 using DalnoLor.View;
+using Cyritor.Class;
 using Cyritor.Interface;
 using Cyritor.Models;
 using Cyritor.Shared.Classes;
@@ -112,6 +113,10 @@ namespace DalnoLor.Entry
             AppPath = GetRootDirectory();
             InitializeLogging();
             ComponentInfos = new List<Dictionary<string, ModelItem>>();
+            if (Application.ActiveDocument != null)
+            {
+                GetComponentInfo(Application.ActiveDocument);
+            }
             AppMain.Instance = this;
         }
 
@@ -130,8 +135,8 @@ namespace DalnoLor.Entry
         private Language GetLanguage()
         {
            return Application.Version.RuntimeLanguage.Equals(GERMANSYMBOL, StringComparison.InvariantCultureIgnoreCase)
-                ? Language.DE
-                : Language.EN;
+                ? Language.German
+                : Language.English;
         }
 
         private string GetRootDirectory()
@@ -171,6 +176,37 @@ namespace DalnoLor.Entry
         }
 
         public IReadOnlyList<Component> GetComponents()
+        {
+            throw new NotSupportedException();
+        }
+
+        public event EventHandler ViewActivated
+        {
+            add => throw new NotSupportedException();
+            remove => throw new NotSupportedException();
+        }
+
+        public IReadOnlyList<IfcConfigInfo> GetIFCExportConfigurationInfos()
+        {
+            throw new NotSupportedException();
+        }
+
+        public string GetProjectName()
+        {
+            throw new NotSupportedException();
+        }
+
+        public void SaveIfcFile(ExportModelViewModel model)
+        {
+            throw new NotSupportedException();
+        }
+
+        public IReadOnlyList<RevitDocInfo> GetRevitFileInfosInProject(bool includeLinked)
+        {
+            throw new NotSupportedException();
+        }
+
+        public string CreatePlan(ExportFormat format)
         {
             throw new NotSupportedException();
         }

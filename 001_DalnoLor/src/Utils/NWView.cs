@@ -17,7 +17,7 @@ namespace DalnoLor.Utils
         public static void ShowViewpoint(Document doc, Viewpoint viewpoint)
         {
             var units = NWConverter.GetUnits(doc);
-            if (viewpoint.CameraType == CameraType.PERSPECTIVE)
+            if (viewpoint.CameraType == CameraType.Perspective)
             {
                 ShowPerspectiveView(doc, viewpoint);
             }

@@ -8,7 +8,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 using Cyritor.Helper;
 using Cyritor.Models;
-using Cyritor.Models.Interfaces;
 using Cyritor.Shared;
 using Cyritor.Shared.Classes;
 using Cyritor.ViewModels;
@@ -233,7 +232,7 @@ public static class RevitGetter
   /// </remarks>
   /// <param name="colorString">Color string, e.g. "#FF00FF"</param>
   /// <returns>Revit color</returns>
-  public static Color GetRevitColor(string colorString)
+  public static Color GetRevitColor(this string colorString)
   {
     if (string.IsNullOrEmpty(colorString))
     {
@@ -561,7 +560,7 @@ public static class RevitGetter
 
     Viewpoint viewpoint = new()
     {
-      CameraType = CameraType.Orthographic
+      CameraType = CameraType.Orthogonal
     };
 
     if (defaultView is not null)

@@ -56,7 +56,7 @@ namespace Cyritor.ViewModels
             BackCommand = new RelayCommand<object>(o => m_parent.ShowIssueList());
         }
 
-        private static string Names(IEnumerable<LabelDto> labels, IEnumerable<string> ids)
+        internal static string Names(IEnumerable<LabelDto> labels, IEnumerable<string> ids)
         {
             return string.Join(", ", labels.Where(l => ids.Contains(l.Id)).Select(l => l.Name));
         }

@@ -15,7 +15,6 @@ namespace Cyritor.ViewModels
     public class IssueFilterViewModel : BaseViewModel
     {
         private readonly IssuePageViewModel m_parent;
-        private readonly string m_queryId;
 
         public IssueFilterSettingsDto Filter { get; private set; }
         public string[] Sources { get; }
@@ -64,7 +63,6 @@ namespace Cyritor.ViewModels
         public IssueFilterViewModel(IssueFilterSettingsDto filterData, string queryId, IssuePageViewModel parent, string[] sources)
         {
             m_parent = parent;
-            m_queryId = queryId;
             Sources = sources;
             SetFilter(filterData ?? new IssueFilterSettingsDto());
 

@@ -120,16 +120,11 @@ namespace Cyritor.ViewModels
             public IssueRow(Issue issue, IssuePageViewModel page)
             {
                 Issue = issue;
-                Status = Names(page.Statuses, new[] { issue.IssueStatus });
-                Labels = Names(page.Disciplines.Concat(page.Buildings).Concat(page.Floors).Concat(page.Tags),
+                Status = IssueDetailViewModel.Names(page.Statuses, new[] { issue.IssueStatus });
+                Labels = IssueDetailViewModel.Names(page.Disciplines.Concat(page.Buildings).Concat(page.Floors).Concat(page.Tags),
                     issue.Disciplines.Concat(issue.Buildings).Concat(issue.Floors).Concat(issue.Tags));
                 AssignedTo = string.Join(", ", page.Collaborators.Where(c => issue.AssignedCollaboratorIds.Contains(c.Id)).Select(c => c.DisplayName));
-                TypeAndPriority = Names(page.Types.Concat(page.Priorities), new[] { issue.IssueType, issue.IssuePriority });
-            }
-
-            private static string Names(IEnumerable<LabelDto> labels, IEnumerable<string> ids)
-            {
-                return string.Join(", ", labels.Where(l => ids.Contains(l.Id)).Select(l => l.Name));
+                TypeAndPriority = IssueDetailViewModel.Names(page.Types.Concat(page.Priorities), new[] { issue.IssueType, issue.IssuePriority });
             }
         }
     }

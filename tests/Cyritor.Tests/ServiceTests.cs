@@ -88,12 +88,32 @@ namespace Cyritor.Tests
         [Fact]
         public async Task WrongPasswordAndMissingLoginAreRefusedAsUnauthorized()
         {
-            var (api, auth, _, _) = Create();
+            var (api, auth, _, sync) = Create();
             var login = await Assert.ThrowsAsync<ApiRequestException>(() => auth.LoginAsync("demo", "wrong"));
             var list = await Assert.ThrowsAsync<ApiRequestException>(() => api.GetDataByEndpointAsync<ProjectDto>("project"));
+            var (error, _) = await sync.Controller.UploadDocumentAsync(Path.GetTempFileName(), "p", "f");
 
             Assert.Equal(HttpStatusCode.Unauthorized, login.StatusCode);
             Assert.Equal(HttpStatusCode.Unauthorized, list.StatusCode);
+            Assert.Equal(NetError.ApiError, error);
+        }
+
+        [Fact]
+        public async Task CacheFoldersOfAnotherCacheVersionAreCleared()
+        {
+            var setting = new Setting(Path.Combine(Path.GetTempPath(), "cyritor-tests", Guid.NewGuid().ToString("N")), Language.English);
+            var storage = ServiceFactory.Create(setting).storage;
+            var projectFolder = Path.Combine(setting.AppPath, setting.CacheFolder, "user", "project");
+            Directory.CreateDirectory(projectFolder);
+            File.WriteAllText(Path.Combine(projectFolder, "..", setting.CacheVersionFileName), setting.CacheVersion);
+            File.WriteAllText(Path.Combine(projectFolder, setting.CacheVersionFileName), "1.0");
+            File.WriteAllText(Path.Combine(projectFolder, "old.ifc"), "");
+
+            await storage.OnLoginAsync("user");
+            await storage.OnProjectChangedAsync("project");
+
+            Assert.False(File.Exists(Path.Combine(projectFolder, "old.ifc")));
+            Assert.Equal("2.0", File.ReadAllText(Path.Combine(projectFolder, setting.CacheVersionFileName)));
         }
 
         [Fact]

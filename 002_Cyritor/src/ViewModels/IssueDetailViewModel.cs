@@ -42,9 +42,9 @@ namespace Cyritor.ViewModels
             Status = Names(parent.Statuses, new[] { issue.IssueStatus });
             Type = Names(parent.Types, new[] { issue.IssueType });
             Priority = Names(parent.Priorities, new[] { issue.IssuePriority });
-            Assignees = CollaboratorNames(issue.AssignedCollaboratorIds);
-            CreateAuthor = CollaboratorNames(new[] { issue.CreateAuthorId });
-            EditAuthor = CollaboratorNames(new[] { issue.EditAuthorId });
+            Assignees = CollaboratorNames(parent.Collaborators, issue.AssignedCollaboratorIds);
+            CreateAuthor = CollaboratorNames(parent.Collaborators, new[] { issue.CreateAuthorId });
+            EditAuthor = CollaboratorNames(parent.Collaborators, new[] { issue.EditAuthorId });
             Tags = Names(parent.Tags, issue.Tags);
             Disciplines = Names(parent.Disciplines, issue.Disciplines);
             Buildings = Names(parent.Buildings, issue.Buildings);
@@ -61,9 +61,9 @@ namespace Cyritor.ViewModels
             return string.Join(", ", labels.Where(l => ids.Contains(l.Id)).Select(l => l.Name));
         }
 
-        private string CollaboratorNames(IEnumerable<string> ids)
+        internal static string CollaboratorNames(IEnumerable<CollaboratorDto> collaborators, IEnumerable<string> ids)
         {
-            return string.Join(", ", m_parent.Collaborators.Where(c => ids.Contains(c.Id)).Select(c => c.DisplayName));
+            return string.Join(", ", collaborators.Where(c => ids.Contains(c.Id)).Select(c => c.DisplayName));
         }
     }
 }

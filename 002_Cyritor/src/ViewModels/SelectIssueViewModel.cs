@@ -123,7 +123,7 @@ namespace Cyritor.ViewModels
                 Status = IssueDetailViewModel.Names(page.Statuses, new[] { issue.IssueStatus });
                 Labels = IssueDetailViewModel.Names(page.Disciplines.Concat(page.Buildings).Concat(page.Floors).Concat(page.Tags),
                     issue.Disciplines.Concat(issue.Buildings).Concat(issue.Floors).Concat(issue.Tags));
-                AssignedTo = string.Join(", ", page.Collaborators.Where(c => issue.AssignedCollaboratorIds.Contains(c.Id)).Select(c => c.DisplayName));
+                AssignedTo = IssueDetailViewModel.CollaboratorNames(page.Collaborators, issue.AssignedCollaboratorIds);
                 TypeAndPriority = IssueDetailViewModel.Names(page.Types.Concat(page.Priorities), new[] { issue.IssueType, issue.IssuePriority });
             }
         }

@@ -153,6 +153,7 @@ app.MapPatch("/api/documentVersion/import", async (HttpContext ctx, JsonObject b
         ["building"] = (string)body["building"],
         ["floor"] = (string)body["floor"],
         ["creationDate"] = Now(),
+        ["versionNumber"] = (int)version["versionNumber"],
     };
     All("models").Add(new JsonObject { ["projectId"] = (string)version["projectId"], ["changedFile"] = file });
     await Push((string)version["projectId"], "ModelUpdated", file);

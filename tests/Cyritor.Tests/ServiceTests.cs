@@ -202,7 +202,9 @@ namespace Cyritor.Tests
             Assert.Equal(NetError.Ok, error);
             Assert.Equal(1, before.PrecheckResults.Single().PredictedVersion);
             Assert.Equal(2, after.PrecheckResults.Single().PredictedVersion);
-            Assert.True((await Within(modelUpdated.Task)).Models.Single().IsSameKind("d", "b", "f"));
+            var model = (await Within(modelUpdated.Task)).Models.Single();
+            Assert.True(model.IsSameKind("d", "b", "f"));
+            Assert.Equal(1, model.VersionNumber);
         }
 
         [Fact]

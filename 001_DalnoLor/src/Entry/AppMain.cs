@@ -69,13 +69,18 @@ namespace DalnoLor.Entry
         {
             if (m_editViewmodel != null)
             {
-                var components = doc.CurrentSelection.SelectedItems
-                    .Select(m => new Component() { IfcGuid = NWGetter.GetIfcGuidFromModelItem(m) })
-                    .Where(c => !string.IsNullOrEmpty(c.IfcGuid)).ToHashSet();
-
-                SetComponentNames(components);
-                m_editViewmodel.SetComponents(components);
+                m_editViewmodel.SetComponents(GetSelectedComponents(doc));
             }
+        }
+
+        private HashSet<Component> GetSelectedComponents(Document doc)
+        {
+            var components = doc.CurrentSelection.SelectedItems
+                .Select(m => new Component() { IfcGuid = NWGetter.GetIfcGuidFromModelItem(m) })
+                .Where(c => !string.IsNullOrEmpty(c.IfcGuid)).ToHashSet();
+
+            SetComponentNames(components);
+            return components;
         }
         #region private
         /// <summary>
@@ -177,7 +182,7 @@ namespace DalnoLor.Entry
 
         public IReadOnlyList<Component> GetComponents()
         {
-            throw new NotSupportedException();
+            return GetSelectedComponents(Application.ActiveDocument).ToList();
         }
 
         public event EventHandler ViewActivated

@@ -9,6 +9,7 @@ namespace Cyritor.Shared
         public string FileUrl { get; set; }
         public string FileName { get; set; }
         public DateTime CreationDate { get; set; }
+        public int VersionNumber { get; set; }
         public string Discipline { get; set; }
         public string Building { get; set; }
         public string Floor { get; set; }

@@ -37,6 +37,7 @@ namespace Cyritor.ViewModels
         public ObservableCollection<Viewpoint> Viewpoints { get; }
 
         public ICommand AddViewpointCommand { get; }
+        public ICommand AddComponentsCommand { get; }
         public ICommand ClashCommand { get; }
         public ICommand SaveCommand { get; }
         public ICommand CancelCommand { get; }
@@ -54,6 +55,9 @@ namespace Cyritor.ViewModels
             Viewpoints = new ObservableCollection<Viewpoint>(issue.Viewpoints);
 
             AddViewpointCommand = new RelayCommand<object>(AddViewpoint);
+            // The host's components (Revit picks them, Navisworks gives its selection) are added
+            // to the issue's.
+            AddComponentsCommand = new RelayCommand<object>(o => AddViewpoints(new Viewpoint[0], m_appMain.GetComponents()));
             ClashCommand = new RelayCommand<object>(o => m_parent.OpenReport(false));
             SaveCommand = new RelayCommand<object>(Save);
             CancelCommand = new RelayCommand<object>(o => m_parent.ShowIssueList());

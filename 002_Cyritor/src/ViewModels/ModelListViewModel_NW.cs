@@ -534,6 +534,7 @@ namespace Cyritor.ViewModels
                 // Contains checks elsewhere match.
                 model.FileExtension = GetFileExtension(file.FileName);
                 model.CreationDate = file.CreationDate;
+                model.Version = file.VersionNumber;
 
                 // The row keeps its ifcxml selection, but ImportModels later leaves it out.
                 if (model.FileExtension.Contains("ifcxml"))

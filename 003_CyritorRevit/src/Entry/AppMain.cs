@@ -165,9 +165,10 @@ namespace Cyritor.Revit.Entry
             throw new NotSupportedException();
         }
 
+        // Revit has no clash tests: the report opens with none to pick.
         public List<UniqueData> GetTestNames()
         {
-            throw new NotSupportedException();
+            return new List<UniqueData>();
         }
 
         public List<ClashResultItem> GetClashResults(Guid testGuid)

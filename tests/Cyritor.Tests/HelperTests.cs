@@ -18,12 +18,13 @@ namespace Cyritor.Tests
                 CreationDateAfter = new DateTime(2024, 5, 1, 8, 30, 0),
                 StatusIds = new List<string> { "a", "b" },
                 TagIds = new List<string> { "t1", "t2" },
+                FloorMetaDataIds = new List<string> { "f1", "f2" },
                 Ids = new List<string> { "x", "y" },
             };
 
             Assert.Equal("issue?filter=creationDate ge 2024-05-01T08:30:00Z and ((issueStatus eq 'a') or (issueStatus eq 'b'))"
-                + " and tags/any(tags: tags eq 't1') and id in ('x','y')"
-                + " and ((contains(tolower(title),'o''neil')) or (contains(tolower(description), 'o''neil')))&orderby=editDate desc&top=20&skip=40",
+                + " and floors/any(floors: floors eq 'f1' or floors eq 'f2') and tags/any(tags: tags eq 't1' or tags eq 't2') and id in ('x','y')"
+                + " and ((contains(tolower(title),'o%27%27neil')) or (contains(tolower(description), 'o%27%27neil')))&orderby=editDate desc&top=20&skip=40",
                 ODataHelper.GetEndpointForIssue(filter, "O'Neil", 20, 40));
             Assert.Equal("issue?filter=((contains(tolower(title),'12')) or (contains(tolower(description), '12')) or (issueNumber eq 12))&orderby=editDate desc",
                 ODataHelper.GetEndpointForIssue(null, "12"));

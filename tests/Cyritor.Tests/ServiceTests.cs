@@ -214,8 +214,8 @@ namespace Cyritor.Tests
             var controller = sync.IssueController;
             var tag = new string(Guid.NewGuid().ToString("N").Select(c => (char)('g' + c % 16)).ToArray());
 
-            var open = await controller.CreateIssueAsync(new Issue { Title = $"Door {tag}", IssueStatus = "open" });
-            var closed = await controller.CreateIssueAsync(new Issue { Title = $"Window {tag}", IssueStatus = "open" });
+            var open = await controller.CreateIssueAsync(new Issue { Title = $"Door {tag}", IssueStatus = "open", Tags = { "fire" } });
+            var closed = await controller.CreateIssueAsync(new Issue { Title = $"Window {tag}", IssueStatus = "open", Tags = { "noise" } });
             closed.IssueStatus = "closed";
             await controller.UpdateIssueAsync(closed);
             var viewpoint = await controller.CreateViewpointAsync(new Viewpoint { CameraType = CameraType.Orthogonal }, open.IssueId, open.ProjectId);
@@ -223,10 +223,12 @@ namespace Cyritor.Tests
             var filter = new IssueFilterSettingsDto { StatusIds = new List<string> { "open" } };
             var found = await controller.GetIssuesAsync(ODataHelper.GetEndpointForIssue(filter, tag.ToUpper(), 10, 0));
             var byNumber = await controller.GetIssuesAsync(ODataHelper.GetEndpointForIssue(null, open.IssueNumber.ToString()));
+            var byTags = await controller.GetIssuesAsync(ODataHelper.GetEndpointForIssue(new IssueFilterSettingsDto { TagIds = new List<string> { "fire", "noise" } }, tag));
 
             Assert.Equal(open.IssueId, found.Single().IssueId);
             Assert.Equal(CameraType.Orthogonal, found.Single().Viewpoints.Single().CameraType);
             Assert.Equal(open.IssueId, byNumber.Single().IssueId);
+            Assert.Equal(2, byTags.Count);
             Assert.Equal(sync.CurrentCollaborator.Id, open.CreateAuthorId);
         }
 

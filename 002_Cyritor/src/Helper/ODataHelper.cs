@@ -40,13 +40,13 @@ namespace Cyritor.Helper
                 if (!string.IsNullOrEmpty(filterDto.PriorityId)) qSettings.Add($"issuePriority eq '{filterDto.PriorityId}'");
                 if (!string.IsNullOrEmpty(filterDto.Source)) qSettings.Add($"source eq '{filterDto.Source}'");
                 if (!string.IsNullOrEmpty(filterDto.TypeId)) qSettings.Add($"issueType eq '{filterDto.TypeId}'");
-                if (filterDto.BuildingMetaDataIds != null && filterDto.BuildingMetaDataIds.Any()) qSettings.Add($"buildings/any(buildings: buildings eq '{filterDto.BuildingMetaDataIds.First()}')");
-                if (filterDto.FloorMetaDataIds != null && filterDto.FloorMetaDataIds.Any()) qSettings.Add($"floors/any(floors: floors eq '{filterDto.FloorMetaDataIds.First()}')");
-                if (filterDto.DisciplineMetaDataIds != null && filterDto.DisciplineMetaDataIds.Any()) qSettings.Add($"disciplines/any(disciplines: disciplines eq '{filterDto.DisciplineMetaDataIds.First()}')");
+                if (filterDto.BuildingMetaDataIds != null && filterDto.BuildingMetaDataIds.Any()) qSettings.Add(AnyOf("buildings", filterDto.BuildingMetaDataIds));
+                if (filterDto.FloorMetaDataIds != null && filterDto.FloorMetaDataIds.Any()) qSettings.Add(AnyOf("floors", filterDto.FloorMetaDataIds));
+                if (filterDto.DisciplineMetaDataIds != null && filterDto.DisciplineMetaDataIds.Any()) qSettings.Add(AnyOf("disciplines", filterDto.DisciplineMetaDataIds));
                 if (!string.IsNullOrEmpty(filterDto.WorkPhaseId)) qSettings.Add($"workPhase eq '{filterDto.WorkPhaseId}'");
-                if (filterDto.TagIds != null && filterDto.TagIds.Any()) qSettings.Add($"tags/any(tags: tags eq '{filterDto.TagIds.First()}')");
+                if (filterDto.TagIds != null && filterDto.TagIds.Any()) qSettings.Add(AnyOf("tags", filterDto.TagIds));
 
-                if (filterDto.AssignedCollaboratorIds != null && filterDto.AssignedCollaboratorIds.Any()) qSettings.Add($"AssignedCollaboratorIds/any(AssignedCollaboratorIds: AssignedCollaboratorIds eq '{filterDto.AssignedCollaboratorIds.First()}')");
+                if (filterDto.AssignedCollaboratorIds != null && filterDto.AssignedCollaboratorIds.Any()) qSettings.Add(AnyOf("AssignedCollaboratorIds", filterDto.AssignedCollaboratorIds));
 
                 if (!string.IsNullOrEmpty(filterDto.ReviewerId)) qSettings.Add($"reviewerId eq '{filterDto.ReviewerId}'");
                 if (!string.IsNullOrEmpty(filterDto.CreateAuthorId)) qSettings.Add($"createAuthorId eq '{filterDto.CreateAuthorId}'");
@@ -56,7 +56,7 @@ namespace Cyritor.Helper
 
             if (!string.IsNullOrEmpty(keyword))
             {
-                var escapedKeyword = EscapeODataString(keyword.ToLower());
+                var escapedKeyword = Uri.EscapeDataString(EscapeODataString(keyword.ToLower()));
                 int issueNumber = 0;
                 if (int.TryParse(keyword, out issueNumber))
                 {
@@ -69,6 +69,12 @@ namespace Cyritor.Helper
             }
 
             return qSettings.Any() ? $"filter={string.Join(" and ", qSettings)}" : string.Empty;
+        }
+
+        // One element of the collection equals one of the ids.
+        private static string AnyOf(string collection, IEnumerable<string> ids)
+        {
+            return $"{collection}/any({collection}: {string.Join(" or ", ids.Select(id => $"{collection} eq '{id}'"))})";
         }
 
         private static string EscapeODataString(string value)

@@ -210,31 +210,31 @@ namespace Cyritor.ViewModels
 
         private async Task LoadModelFiles()
         {
-            // Requests revisions from the "model" endpoint and keeps only each revision's
-            // ChangedFile, so Models holds one entry per revision.
-            var models = (await m_syncService.Controller.ApiService.GetListAsync<RevisionDto>("model"))
-                .Select(x => x.ChangedFile)
-                .ToList();
-
-            // With no revisions, Models keeps its current contents (the initial empty list plus
-            // any updates), and the models page still opens.
-            if (models.Count == 0)
-            {
-                OpenModelPage(null);
-                return;
-            }
-
             try
             {
-                // Assigning a new list replaces the old one, so entries appended by OnModelUpdated
-                // before this point are not carried over.
-                Models = models.ToList();
+                // Requests revisions from the "model" endpoint and keeps only each revision's
+                // ChangedFile, so Models holds one entry per revision.
+                var models = (await m_syncService.Controller.ApiService.GetListAsync<RevisionDto>("model"))
+                    .Select(x => x.ChangedFile)
+                    .ToList();
+
+                // With no revisions, Models keeps its current contents (the initial empty list plus
+                // any updates), and the models page still opens.
+                if (models.Count == 0)
+                {
+                    OpenModelPage(null);
+                    return;
+                }
+
+                // Entries appended by OnModelUpdated before this point are kept after the loaded
+                // ones.
+                Models = models.Concat(Models).ToList();
                 OpenModelPage(null);
             }
             catch (Exception e)
             {
-                // A failure while assigning or opening the page is logged, and SubScene keeps its
-                // previous value.
+                // A failure of the request, while assigning or opening the page is logged, and
+                // SubScene keeps its previous value.
                 Log.Error(e.ToString());
             }
         }

@@ -167,26 +167,36 @@ namespace Cyritor.ViewModels
             {
                 foreach (Issue issue in m_issues)
                 {
-                    // Blocks the worker thread until the issue is created, which keeps issues
-                    // strictly sequential; a null result means creation failed.
-                    Issue issueResult = Task.Run(() => CreateIssueAsync(issue)).GetAwaiter().GetResult();
-                    
-                    if (issueResult != null)
+                    try
                     {
-                        foreach (Viewpoint viewpoint in issue.Viewpoints)
+                        // Blocks the worker thread until the issue is created, which keeps issues
+                        // strictly sequential; a null result means creation failed.
+                        Issue issueResult = Task.Run(() => CreateIssueAsync(issue)).GetAwaiter().GetResult();
+
+                        if (issueResult != null)
                         {
-                            // Viewpoints are taken from the source issue but created under the
-                            // server's IssueId and ProjectId, and each result is added to the
-                            // returned issue.
-                            Viewpoint newViewpoint = Task.Run(
-                                () => m_controller.CreateViewpointAsync(viewpoint, issueResult.IssueId, issueResult.ProjectId)).GetAwaiter().GetResult();
-                        
-                            issueResult.Viewpoints.Add(newViewpoint);
+                            foreach (Viewpoint viewpoint in issue.Viewpoints)
+                            {
+                                // Viewpoints are taken from the source issue but created under the
+                                // server's IssueId and ProjectId, and each result is added to the
+                                // returned issue.
+                                Viewpoint newViewpoint = Task.Run(
+                                    () => m_controller.CreateViewpointAsync(viewpoint, issueResult.IssueId, issueResult.ProjectId)).GetAwaiter().GetResult();
+
+                                issueResult.Viewpoints.Add(newViewpoint);
+                            }
+                        }
+                        else
+                        {
+                            // A failed issue skips its viewpoints but still counts toward Current.
+                            m_failed = true;
                         }
                     }
-                    else
+                    catch (Exception e)
                     {
-                        // A failed issue skips its viewpoints but still counts toward Current.
+                        // Any other failure of the issue or its viewpoints also counts as failed,
+                        // so the loop goes on and Current still reaches Total.
+                        Log.Error(e.ToString());
                         m_failed = true;
                     }
                     Current += 1;
@@ -210,7 +220,7 @@ namespace Cyritor.ViewModels
                 e is HttpRequestException)
             {
                 // Only API and HTTP request errors are logged and turned into null here; other
-                // exception types are not caught.
+                // exception types are caught by the upload loop.
                 Log.Error(e.ToString());
                 return null;
             }

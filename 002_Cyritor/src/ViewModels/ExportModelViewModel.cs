@@ -203,9 +203,17 @@ namespace Cyritor.ViewModels
         public async void ExportIFCModel(string filePath)
         {
             m_parent.IsEnabled = false;
-            foreach (var item in ExportDocs)
+            try
             {
-                await item.ExportDocAsync(filePath).ConfigureAwait(false);
+                foreach (var item in ExportDocs)
+                {
+                    await item.ExportDocAsync(filePath);
+                }
+            }
+            catch (Exception ex)
+            {
+                Log.Error(ex.Message);
+                CyritorViewModel.AppMain.EvsazoMessage("CYRITOR", ex.Message);
             }
             m_parent.IsEnabled = true;
 
@@ -273,7 +281,7 @@ namespace Cyritor.ViewModels
                 var projectInfo = m_syncService.CurrentProject;
                 foreach (var item in ExportDocs)
                 {
-                    await item.UploadCheckAsync().ConfigureAwait(false);
+                    await item.UploadCheckAsync();
                 }
 
                 var result = ExportDocs.Select(doc =>
@@ -290,6 +298,8 @@ namespace Cyritor.ViewModels
             catch (Exception ex)
             {
                 Log.Error(ex.Message);
+                ResetNameCheckResult();
+                CyritorViewModel.AppMain.EvsazoMessage("CYRITOR", ex.Message);
             }
         }
 

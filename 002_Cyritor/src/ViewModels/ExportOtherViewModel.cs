@@ -237,6 +237,8 @@ namespace Cyritor.ViewModels
     public void Dispose()
     {
       WriteHistory();
+      m_syncService.DocumentVersionUpdated -= OnUpdateDocumentVersion;
+      m_syncService.FolderUpdated -= OnUpdateFolder;
     }
 
     private void InitializeAsync()
@@ -426,6 +428,7 @@ namespace Cyritor.ViewModels
       {
         ExportHistory history = new ExportHistory() { Name = doc.Name, Version = doc.VersionNumber, ExportedDate = DateTime.Now.ToLocalTime() };
         m_plans.Add(history);
+        m_tempVersionId = null;
 
         Histories = new ObservableCollection<ExportHistory>(m_plans);
       }

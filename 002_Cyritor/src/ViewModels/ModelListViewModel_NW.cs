@@ -133,9 +133,18 @@ namespace Cyritor.ViewModels
             CreateIfcZipFolder();
 
             // The continuation scheduler is captured when this line runs, so InsertModel runs on
-            // the calling thread's context after all three label lists are set.
+            // the calling thread's context after all three label lists are set; if a list fails
+            // to load, the failure is logged and no row is inserted.
             await GetLabelDtosAsync()
-                .ContinueWith(r => InsertModel(), TaskScheduler.FromCurrentSynchronizationContext())
+                .ContinueWith(r =>
+                {
+                    if (r.IsFaulted)
+                    {
+                        Log.Error(r.Exception.ToString());
+                        return;
+                    }
+                    InsertModel();
+                }, TaskScheduler.FromCurrentSynchronizationContext())
                 .ConfigureAwait(false);
         }
 
@@ -169,7 +178,7 @@ namespace Cyritor.ViewModels
             var buildingId = filePreview.Building;
             var floorId = filePreview.Floor;
 
-            Models.ToList().ForEach(model =>
+            Models?.ToList().ForEach(model =>
             {
                 // The row's selected CreationDate is left as is; only the offered dates change
                 // and, for a complete row, the update marker turns visible.
@@ -236,7 +245,7 @@ namespace Cyritor.ViewModels
 
                     try
                     {
-                        var downloadedFilePath = await m_controller.GetModelPathAsync(id, modelFile.FileUrl).ConfigureAwait(false);
+                        var downloadedFilePath = await m_controller.GetModelPathAsync(id, modelFile.FileUrl);
                         // The downloaded file is moved, or for ifczip unpacked, to the cache path;
                         // false means nothing usable arrived and the name is reported.
                         if (AddFileExtension(filePath, downloadedFilePath, modelFile))
@@ -305,21 +314,29 @@ namespace Cyritor.ViewModels
                 return false;
             }
 
-            // Zipped models are unpacked into the shared ifczip folder, and only the entry named
-            // after the model plus ".ifc" is kept, moved to the versioned name dest.
+            // Zipped models are unpacked into a folder of their own in the ifczip folder, and only
+            // the entry named after the model plus ".ifc" is kept, moved to the versioned name
+            // dest; the folder is removed afterwards.
             if (modelFile.FileExtension.Contains("ifczip"))
             {
-                var rs = Path.Combine(m_appMain.AppPath, "cache", "resources", "ifczip");
+                var rs = Path.Combine(m_appMain.AppPath, "cache", "resources", "ifczip", Path.GetFileName(source));
 
                 ZipFile.ExtractToDirectory(source, rs);
                 var ifcFile = Path.Combine(rs, modelFile.Name + ".ifc");
-                if (File.Exists(ifcFile))
+                try
                 {
-                    File.Move(ifcFile, dest);
-                    return true;
-                }
+                    if (File.Exists(ifcFile))
+                    {
+                        File.Move(ifcFile, dest);
+                        return true;
+                    }
 
-                return false;
+                    return false;
+                }
+                finally
+                {
+                    Directory.Delete(rs, true);
+                }
             }
 
             // Other files are moved, not copied, so the downloaded file no longer sits at source

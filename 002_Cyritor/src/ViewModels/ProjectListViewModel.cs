@@ -111,11 +111,11 @@ namespace Cyritor.ViewModels
                 return;
             }
 
-            // The storage service is told about the login before the project request is sent.
-            await m_storageService.OnLoginAsync(user.Id);
-
             try
             {
+                // The storage service is told about the login before the project request is sent.
+                await m_storageService.OnLoginAsync(user.Id);
+
                 var list = await m_apiService.GetDataByEndpointAsync<ProjectDto>("project");
                 Projects = list;
             }
@@ -136,7 +136,7 @@ namespace Cyritor.ViewModels
                     ShowLoadError("ProjectListLoadFailed");
                 }
             }
-            catch (HttpRequestException firstEx)
+            catch (Exception firstEx)
             {
                 Log.Error(firstEx.ToString());
                 ShowLoadError("ProjectListLoadFailed");

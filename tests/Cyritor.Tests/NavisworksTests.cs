@@ -1,7 +1,9 @@
-// NWConverter and NWGetter's colours: the parts of the Navisworks plug-in that run without WPF.
+// NWConverter, NWGetter's colours and NWView's sections: the parts of the Navisworks plug-in that run without WPF.
 using System;
+using System.Collections.Generic;
 using System.Numerics;
 using Autodesk.Navisworks.Api;
+using Autodesk.Navisworks.Api.ComApi;
 using Cyritor.Shared;
 using DalnoLor.Utils;
 using Xunit;
@@ -51,6 +53,24 @@ namespace Cyritor.Tests
             var direction = NWConverter.GetVector(NWConverter.GetNWVector(new Vector3(0, 3, -4)).Normalize());
             Assert.Equal(new Vector3(0, 0.6f, -0.8f), direction);
             Assert.Equal(180, NWConverter.Rad2Deg(Math.PI), 9);
+        }
+
+        [Fact]
+        public void ShowingAViewpointReplacesTheSectionsOfTheLastOne()
+        {
+            var doc = new Document();
+            Application.SetActiveDocument(doc);
+            var viewpoint = new Cyritor.Models.Viewpoint()
+            {
+                CameraDirection = new Vector3(0, 1, 0),
+                CameraUpVector = new Vector3(0, 0, 1),
+                Sections = new List<SectionDto>() { new SectionDto() { Normal = new Vector3(0, 0, 1), Location = new VectorD3(0, 0, 2) } }
+            };
+
+            NWView.ShowViewpoint(doc, viewpoint);
+            NWView.ShowViewpoint(doc, viewpoint);
+
+            Assert.Single(ComApiBridge.State.CurrentView.ClippingPlanes());
         }
     }
 }

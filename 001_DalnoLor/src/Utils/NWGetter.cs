@@ -28,8 +28,8 @@ namespace DalnoLor.Utils
                 using (LcUOptionLock optionLock = new LcUOptionLock())
                 {
                     options = LcUOption.GetRoot(optionLock);
+                    return options.GetBoolean("tools.clash.displaysettings.hide_other");
                 }
-                return options.GetBoolean("tools.clash.displaysettings.hide_other");
             }
         }
 
@@ -728,10 +728,13 @@ namespace DalnoLor.Utils
         {
             try
             {
-                var path = Path.Combine(Path.GetTempPath(), "Cyritor", Path.GetTempFileName() + ".png");
+                var path = Path.Combine(Path.GetTempPath(), "Cyritor", Path.GetRandomFileName() + ".png");
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
                 var view = doc.ActiveView;
-                var image = view.GenerateImage(ImageGenerationStyle.Spartan, view.Width, view.Height, true);
-                image.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+                using (var image = view.GenerateImage(ImageGenerationStyle.Spartan, view.Width, view.Height, true))
+                {
+                    image.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+                }
                 viewpoint.SnapShot = path;
             }
             catch (Exception ex)

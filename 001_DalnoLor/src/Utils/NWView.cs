@@ -67,6 +67,9 @@ namespace DalnoLor.Utils
             // Check store clipping plane instance.
             var planes = state.CurrentView.ClippingPlanes() as InwClippingPlaneColl2;
 
+            // Drop the sections of the viewpoint shown before.
+            planes.Clear();
+
             foreach (var clipPlane in sections)
             {
                 // Create vector normal3 instance.
@@ -195,7 +198,7 @@ namespace DalnoLor.Utils
                     doc.Models.OverridePermanentColor(mItems, color);
 
                     if (transparency != null)
-                        doc.Models.OverridePermanentTransparency(mItems, (double)transparency);
+                        doc.Models.OverridePermanentTransparency(mItems, (double)transparency / 100); // the host takes 0..1
                 }
             }
         }
@@ -208,7 +211,7 @@ namespace DalnoLor.Utils
             }
 
             var mItems = NWGetter.GetModelItemsFromIfcGuid(globalIds);
-            doc.Models.OverridePermanentTransparency(mItems, 70.0);
+            doc.Models.OverridePermanentTransparency(mItems, 0.7);
         }
 
         private static void ShowElements(Viewpoint viewpoint, Document doc)

@@ -76,6 +76,20 @@ namespace Cyritor.Tests
         }
 
         [Fact]
+        public void HighlightingSkipsComponentsWhoseIfcGuidHasNoValue()
+        {
+            var doc = new Document("Model");
+            Element wallA = AddElement(doc, "Wall A", WallA, BuiltInCategory.OST_GenericModel);
+            Element material = AddElement(doc, "Material", null, BuiltInCategory.OST_GenericModel);
+            var app = new UIApplication(new Application()) { ActiveUIDocument = new UIDocument(doc) };
+            app.ActiveUIDocument.Selection.SetElementIds(new[] { material.Id });
+
+            RevitGetter.HighlightComponents(RevitGetter.GetSelectedComponentIds(app).Append(WallA).ToList(), app);
+
+            Assert.Equal(new[] { wallA.Id }, app.ActiveUIDocument.Selection.GetElementIds());
+        }
+
+        [Fact]
         public void ConverterMovesByTheBasePointAndConvertsUnitsBothWays()
         {
             var doc = new Document("Model");

@@ -41,9 +41,11 @@ namespace Cyritor.Revit.ExternalEventHandler
                     transaction.Commit();
                     SyncService.ReconnectProjectRelatedHub();
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    transaction.RollBack();
+                    Log.Error(ex.Message);
+                    if (transaction.GetStatus() == TransactionStatus.Started)
+                        transaction.RollBack();
                 }
             }
         }

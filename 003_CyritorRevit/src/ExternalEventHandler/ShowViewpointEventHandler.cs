@@ -84,8 +84,6 @@ public class ShowViewpointEventHandler : IExternalEventHandler
         if (views.Any(o => o.Name.Equals(viewName, StringComparison.InvariantCultureIgnoreCase)))
         {
             evsazoView = views.First(o => o.Name.Equals(viewName, StringComparison.InvariantCultureIgnoreCase));
-
-            evsazoView.SetOrientation(viewOrientation3D);
         }
 
         using (var trans = new Transaction(doc))
@@ -110,9 +108,11 @@ public class ShowViewpointEventHandler : IExternalEventHandler
 
                 trans.Commit();
             }
-            catch (Exception) 
-            { 
+            catch (Exception ex)
+            {
+                Log.Error(ex.Message);
                 trans.RollBack();
+                return;
             }
         }
         //Open View
@@ -195,6 +195,7 @@ public class ShowViewpointEventHandler : IExternalEventHandler
             {
                 Log.Error(ex.Message);
                 trans.RollBack();
+                return;
             }
         }
         //Open View

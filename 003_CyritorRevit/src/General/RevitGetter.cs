@@ -168,10 +168,10 @@ public static class RevitGetter
     List<ElementId> ids = new();
     var componentDictionary = new FilteredElementCollector(doc).WhereElementIsNotElementType()
       .Where(e => e.Category != null && e.Category.HasMaterialQuantities).ToLookup(e => GetIfcGuid(e))
-      .ToDictionary(x => x.Key, x => x.Last());
+      .Where(x => x.Key != null).ToDictionary(x => x.Key, x => x.Last());
     foreach (string ifcGuid in ifcGuids)
     {
-      if (componentDictionary.ContainsKey(ifcGuid))
+      if (ifcGuid != null && componentDictionary.ContainsKey(ifcGuid))
       {
         ids.Add(componentDictionary[ifcGuid].Id);
       }
@@ -340,7 +340,7 @@ public static class RevitGetter
   {
     try
     {
-      string filePath = Path.Combine(Path.GetTempPath(), Path.GetTempFileName());
+      string filePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
       filePath = Path.ChangeExtension(filePath, ".png");
 
       ImageExportOptions imageOptions = new()
@@ -371,7 +371,7 @@ public static class RevitGetter
   /// <returns>Path of the pdf file.</returns>
   public static string GetPDFFileFromCurrentView(Document doc)
   {
-    string filePath = Path.Combine(Path.GetTempPath(), Path.GetTempFileName());
+    string filePath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
     filePath = Path.ChangeExtension(filePath, ".pdf");
 
     PrintManager printManager = doc.PrintManager;
@@ -400,7 +400,7 @@ public static class RevitGetter
     try
     {
       string directory = Path.GetTempPath();
-      string name = Path.GetTempFileName();
+      string name = Path.GetRandomFileName();
       name = Path.GetFileNameWithoutExtension(name);
 
       ElementId[] views = new ElementId[] { doc.ActiveView.Id };
@@ -431,7 +431,7 @@ public static class RevitGetter
     try
     {
       string directory = Path.GetTempPath();
-      string name = Path.GetTempFileName();
+      string name = Path.GetRandomFileName();
       name = Path.GetFileNameWithoutExtension(name);
 
       ElementId[] views = new ElementId[] { doc.ActiveView.Id };
@@ -624,7 +624,7 @@ public static class RevitGetter
   {
     try
     {
-      string tempFile = Path.Combine(Path.GetTempPath(), "Cyritor", Path.GetTempFileName() + ".png");
+      string tempFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".png");
 
       ImageExportOptions imageOptions = new ImageExportOptions()
       {

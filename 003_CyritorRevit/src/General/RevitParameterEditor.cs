@@ -50,10 +50,12 @@ namespace Cyritor.Revit.General
                 pdef = dg.Definitions.Create(option);
             }
 
-            CategorySet cats = rvtApp.Create.NewCategorySet();
+            // A parameter already bound to other categories keeps them and gets this one too.
+            CategorySet cats = (doc.ParameterBindings[pdef] as ElementBinding)?.Categories ?? rvtApp.Create.NewCategorySet();
             cats.Insert(element.Category);
             InstanceBinding binding = rvtApp.Create.NewInstanceBinding(cats);
-            doc.ParameterBindings.Insert(pdef, binding);
+            if (!doc.ParameterBindings.Insert(pdef, binding))
+                return doc.ParameterBindings.ReInsert(pdef, binding);
 
             return true;
         }

@@ -624,7 +624,8 @@ public static class RevitGetter
   {
     try
     {
-      string tempFile = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".png");
+      string tempFile = Path.Combine(Path.GetTempPath(), "Cyritor", Path.GetRandomFileName() + ".png");
+      Directory.CreateDirectory(Path.GetDirectoryName(tempFile));
 
       ImageExportOptions imageOptions = new ImageExportOptions()
       {

@@ -170,9 +170,9 @@ namespace DalnoLor.Entry
 
         private string GetReferenceAssemblyPath()
         {
-            var currentAssembling = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            var lastIndex = currentAssembling.IndexOf("plugins");
-            return Path.Combine(currentAssembling.Substring(0, lastIndex - 1), "Dependencies");
+            var assemblyDirectory = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            var lastIndex = assemblyDirectory.IndexOf("plugins");
+            return Path.Combine(assemblyDirectory.Substring(0, lastIndex - 1), "Dependencies");
         }
 
         public void CloseIssueWindow()
@@ -301,9 +301,9 @@ namespace DalnoLor.Entry
             return NWGetter.GetClashResults(testGuid);
         }
 
-        public List<ClashViewpoint> GetViewpointsFromClash(Guid testGuid, IEnumerable<Guid> resultNames)
+        public List<ClashViewpoint> GetViewpointsFromClash(Guid testGuid, IEnumerable<Guid> resultGuids)
         {
-            return NWGetter.GetViewpointsFromClash(testGuid, resultNames);
+            return NWGetter.GetViewpointsFromClash(testGuid, resultGuids);
         }
 
         public void SetEditViewModel(IssueEditViewModel model)

@@ -132,7 +132,7 @@ namespace DalnoLor.Utils
             viewpoint.Visibility = visibleIfcGuids.Count() > hiddenIfcGuids.Count();
 
             viewpoint.VisualStates = new VisualStatesContainer();
-            viewpoint.VisualStates.SelectedGlobalIds = GetSelectedComponentIds(doc); ;
+            viewpoint.VisualStates.SelectedGlobalIds = GetSelectedComponentIds(doc);
             viewpoint.VisualStates.ColorGroups = GetColorGroups(doc);
             viewpoint.VisualStates.TransparentGlobalIds = GetTransparentComponentIds(doc);
             viewpoint.VisualStates.VisbilityExceptionGlobalIds = viewpoint.Visibility ? hiddenIfcGuids : visibleIfcGuids;
@@ -171,7 +171,7 @@ namespace DalnoLor.Utils
         /// <returns>Liste aller Testnamen</returns>
         public static List<UniqueData> GetTestNames()
         {
-            return Autodesk.Navisworks.Api.Clash.DocumentExtensions.GetClash(Autodesk.Navisworks.Api.Application.ActiveDocument).TestsData.Tests.Select(t => new UniqueData()
+            return Application.ActiveDocument.GetClash().TestsData.Tests.Select(t => new UniqueData()
             {
                 Name = t.DisplayName,
                 Guid = t.Guid
@@ -185,7 +185,7 @@ namespace DalnoLor.Utils
         /// <returns>Namen</returns>
         public static List<string> GetClashResultNames(string testName)
         {
-            return (Autodesk.Navisworks.Api.Clash.DocumentExtensions.GetClash(Autodesk.Navisworks.Api.Application.ActiveDocument).TestsData.Tests.First(t => string.Equals(t.DisplayName, testName, StringComparison.InvariantCultureIgnoreCase))
+            return (Application.ActiveDocument.GetClash().TestsData.Tests.First(t => string.Equals(t.DisplayName, testName, StringComparison.InvariantCultureIgnoreCase))
                 as ClashTest).Children.Select(c => c.DisplayName).ToList();
         }
 
@@ -196,7 +196,7 @@ namespace DalnoLor.Utils
         /// <returns>ClashResultItems</returns>
         public static List<ClashResultItem> GetClashResults(Guid testGuid)
         {
-            var test = Autodesk.Navisworks.Api.Clash.DocumentExtensions.GetClash(Autodesk.Navisworks.Api.Application.ActiveDocument).TestsData.Tests.First(t => t.Guid == testGuid) as ClashTest;
+            var test = Application.ActiveDocument.GetClash().TestsData.Tests.First(t => t.Guid == testGuid) as ClashTest;
 
             var clashItems = new List<ClashResultItem>();
             foreach (var clash in test.Children)
@@ -219,7 +219,7 @@ namespace DalnoLor.Utils
         /// <returns>Ansichten der Clash-Ergebnisse</returns>
         public static List<ClashViewpoint> GetViewpointsFromClash(Guid testGuid, IEnumerable<Guid> resultGuids)
         {
-            var results = GetClashResults(Autodesk.Navisworks.Api.Clash.DocumentExtensions.GetClash(Autodesk.Navisworks.Api.Application.ActiveDocument).TestsData.Tests.First(t => t.Guid == testGuid) as ClashTest, resultGuids);
+            var results = GetClashResults(Application.ActiveDocument.GetClash().TestsData.Tests.First(t => t.Guid == testGuid) as ClashTest, resultGuids);
 
             var viewpoints = new List<ClashViewpoint>();
             foreach (var result in results)
@@ -294,8 +294,8 @@ namespace DalnoLor.Utils
         /// <returns>Liste von Schnitte</returns>
         private static List<SectionDto> GetSectionsFromView(Document doc)
         {
-            var s = new JavaScriptSerializer();
-            var planes = s.Deserialize<ClipPlanes>(doc.ActiveView.GetClippingPlanes());
+            var serializer = new JavaScriptSerializer();
+            var planes = serializer.Deserialize<ClipPlanes>(doc.ActiveView.GetClippingPlanes());
             if (planes.Enabled)
             {
                 var sections = new List<SectionDto>();
@@ -387,11 +387,11 @@ namespace DalnoLor.Utils
         private static List<Component> GetComponentsFromClashResult(ClashResult clash)
         {
             var components = new List<Component>();
-            var component = GetComponentFromModelItem(clash.Item1);
+            var component1 = GetComponentFromModelItem(clash.Item1);
             var component2 = GetComponentFromModelItem(clash.Item2);
-            if (component != null)
+            if (component1 != null)
             {
-                components.Add(component);
+                components.Add(component1);
             }
             if (component2 != null)
             {
@@ -413,7 +413,7 @@ namespace DalnoLor.Utils
                 return null;
             }
 
-            var modelItems = GetModelItemsFromIfcGuid(new string[] { ifcGuid }.ToList());
+            var modelItems = GetModelItemsFromIfcGuid(new[] { ifcGuid });
             var name = string.Empty;
             if (modelItems.Any())
             {
@@ -444,7 +444,7 @@ namespace DalnoLor.Utils
 
         private static Viewpoint GetViewpointFromClashResult(ClashResult clash)
         {
-            var doc = Autodesk.Navisworks.Api.Application.ActiveDocument;
+            var doc = Application.ActiveDocument;
 
             var pairItems = new ModelItemCollection();
             pairItems.Add(GetComponentItem(clash.Item1));
@@ -455,8 +455,6 @@ namespace DalnoLor.Utils
 
             doc.ActiveView.FocusOnCurrentSelection();
             doc.Models.ResetAllHidden();
-
-            Cyritor.Models.Viewpoint viewpoint = null;
 
             var hiddenItems = new ModelItemCollection();
             var selectedItems = new ModelItemCollection();
@@ -506,9 +504,7 @@ namespace DalnoLor.Utils
             doc.ActiveView.LookFromFrontRightTop();
             doc.ActiveView.RequestDelayedRedraw(ViewRedrawRequests.Render | ViewRedrawRequests.Overlay);
 
-            viewpoint = GetViewpoint(doc);
-
-            return viewpoint;
+            return GetViewpoint(doc);
         }
 
         /// <summary>
@@ -694,7 +690,7 @@ namespace DalnoLor.Utils
         /// <returns>CyritorViewpoint</returns>
         private static Viewpoint GetInitialCyritorViewpoint(Autodesk.Navisworks.Api.Viewpoint nwViewpoint)
         {
-            var viewpoint = new Cyritor.Models.Viewpoint();
+            var viewpoint = new Viewpoint();
 
             viewpoint.CreatingTool = AppMain.Instance.Source;
 

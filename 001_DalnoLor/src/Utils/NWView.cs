@@ -16,7 +16,7 @@ namespace DalnoLor.Utils
     {
         public static void ShowViewpoint(Document doc, Viewpoint viewpoint)
         {
-            var units = NWConverter.GetUnits(doc);
+            NWConverter.GetUnits(doc);
             if (viewpoint.CameraType == CameraType.Perspective)
             {
                 ShowPerspectiveView(doc, viewpoint);
@@ -155,7 +155,7 @@ namespace DalnoLor.Utils
             SetElementColors(viewpoint.VisualStates.ColorGroups, doc);
             SetElementsTransparent(viewpoint.VisualStates.TransparentGlobalIds, doc);
             ShowElements(viewpoint, doc);
-            SelectedElements(viewpoint.VisualStates.SelectedGlobalIds);
+            SelectElements(viewpoint.VisualStates.SelectedGlobalIds);
             HideOpeningItems(doc);
         }
 
@@ -239,7 +239,7 @@ namespace DalnoLor.Utils
         /// <summary>
         /// Selects the elements with the given global ids.
         /// </summary>
-        private static void SelectedElements(IReadOnlyList<string> globalIds)
+        private static void SelectElements(IReadOnlyList<string> globalIds)
         {
             if (globalIds is null || !globalIds.Any())
             {

@@ -1,5 +1,5 @@
 /*
- * Backs a WPF view with a sample picture and a detail toggle: the command flips IsExpansive, whose
+ * Backs a WPF view with a sample picture and a detail toggle: the command flips IsExpanded, whose
  * setter refreshes the caption and raises change notices for both properties. The picture path is
  * fixed once, at construction, from the current language.
  */
@@ -13,7 +13,7 @@ namespace DalnoLor.Viewmodels
     /// <summary>Shows an image describing a feedback to the user about hiding other elements</summary>
     public class HideOtherFeedbackViewmodel : INotifyPropertyChanged
     {
-        private bool m_isExpansive;
+        private bool m_isExpanded;
         private string m_detailText;
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -32,16 +32,16 @@ namespace DalnoLor.Viewmodels
             }
         }
 
-        public bool IsExpansive
+        public bool IsExpanded
         {
-            get => m_isExpansive;
+            get => m_isExpanded;
             set
             {
-                m_isExpansive = value;
+                m_isExpanded = value;
                 // Every change of the flag, including the constructor's initial false, goes
                 // through here, so the caption always matches the state.
                 SetDetailText();
-                OnPropertyChanged(nameof(IsExpansive));
+                OnPropertyChanged(nameof(IsExpanded));
             }
         }
 
@@ -50,7 +50,7 @@ namespace DalnoLor.Viewmodels
         {
             DetailCommand = new RelayCommand<object>(OnClickDetail);
 
-            IsExpansive = false;
+            IsExpanded = false;
 
             // Any language other than English gets the German picture; being set only here, it
             // raises no change notice.
@@ -61,14 +61,14 @@ namespace DalnoLor.Viewmodels
 
         private void OnClickDetail(object obj)
         {
-            IsExpansive = !IsExpansive;
+            IsExpanded = !IsExpanded;
         }
 
         private void SetDetailText()
         {
             // The caption names the next action, HideDetail when expanded and ShowDetail when
             // collapsed; a missing or non-string resource gives null.
-            DetailText = IsExpansive
+            DetailText = IsExpanded
                 ? CyritorViewModel.LanguageResource["HideDetail"] as string
                 : CyritorViewModel.LanguageResource["ShowDetail"] as string;
         }

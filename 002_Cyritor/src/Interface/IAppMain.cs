@@ -24,7 +24,7 @@ namespace Cyritor.Interface
         void ImportModels(List<string> filePaths);
         List<UniqueData> GetTestNames();
         List<ClashResultItem> GetClashResults(System.Guid testGuid);
-        List<ClashViewpoint> GetViewpointsFromClash(System.Guid testGuid, IEnumerable<System.Guid> resultNames);
+        List<ClashViewpoint> GetViewpointsFromClash(System.Guid testGuid, IEnumerable<System.Guid> resultGuids);
 
         void SetEditViewModel(IssueEditViewModel model);
         bool IsExistanceModel();

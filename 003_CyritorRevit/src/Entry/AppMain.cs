@@ -176,7 +176,7 @@ namespace Cyritor.Revit.Entry
             throw new NotSupportedException();
         }
 
-        public List<ClashViewpoint> GetViewpointsFromClash(Guid testGuid, IEnumerable<Guid> resultNames)
+        public List<ClashViewpoint> GetViewpointsFromClash(Guid testGuid, IEnumerable<Guid> resultGuids)
         {
             throw new NotSupportedException();
         }

@@ -255,9 +255,8 @@ public class ShowViewpointEventHandler : IExternalEventHandler
     private void ClearSelection(UIApplication app)
     {
         var uiDoc = app.ActiveUIDocument;
-        var emptyId = ElementId.InvalidElementId;
         var ids = new List<ElementId>();
-        ids.Add(emptyId);
+        ids.Add(ElementId.InvalidElementId);
         uiDoc.Selection.SetElementIds(ids);
     }
     private void SetElementColors(IReadOnlyList<ComponentsColorGroup>? colorGroups, UIApplication app)
@@ -268,7 +267,7 @@ public class ShowViewpointEventHandler : IExternalEventHandler
         var doc = app.ActiveUIDocument.Document;
         var view = doc.ActiveView;
 
-        var solidFill = new FilteredElementCollector(doc).OfClass(typeof(FillPatternElement));
+        var fillPatterns = new FilteredElementCollector(doc).OfClass(typeof(FillPatternElement));
 
         using (var trans = new Transaction(doc))
         {
@@ -276,11 +275,11 @@ public class ShowViewpointEventHandler : IExternalEventHandler
 
             try
             {
-                var propName = AppMain.Instance.Language == Language.English
+                var solidFillName = AppMain.Instance.Language == Language.English
                     ? "<Solid fill>"
                     : "<Flächenfüllung>";
-                var solidFillPattern = solidFill.Cast<FillPatternElement>().First(x =>
-                    x.GetFillPattern().Name.Equals(propName, StringComparison.InvariantCultureIgnoreCase));
+                var solidFillPattern = fillPatterns.Cast<FillPatternElement>().First(x =>
+                    x.GetFillPattern().Name.Equals(solidFillName, StringComparison.InvariantCultureIgnoreCase));
 
                 foreach (var colorGroup in colorGroups)
                 {
@@ -386,22 +385,16 @@ public class ShowViewpointEventHandler : IExternalEventHandler
 
     private IEnumerable<View3D> Get3DViews(Document doc)
     {
-        var views = new FilteredElementCollector(doc)
+        return new FilteredElementCollector(doc)
            .OfClass(typeof(View3D))
-           .Select((element) => new { element, view = element as View3D })
-           .Select(e => e.view);
-
-        return views;
+           .Select(element => element as View3D);
     }
     private IEnumerable<ViewFamilyType> GetFamilyViews(Document doc)
     {
-        var views = new FilteredElementCollector(doc)
+        return new FilteredElementCollector(doc)
            .OfClass(typeof(ViewFamilyType))
-           .Select((element) => new { element, type = element as ViewFamilyType })
-           .Where(e => e.type!.ViewFamily == ViewFamily.ThreeDimensional)
-           .Select(e => e.type);
-
-        return views;
+           .Select(element => element as ViewFamilyType)
+           .Where(type => type!.ViewFamily == ViewFamily.ThreeDimensional);
     }
     private string ReplaceSpecialChar(string origin)
     {

@@ -189,7 +189,7 @@ public static class RevitGetter
     UIDocument uiDoc = app.ActiveUIDocument;
     if (uiDoc == null)
     {
-      return Array.Empty<string>().ToList();
+      return new List<string>();
     }
 
     Document doc = uiDoc.Document;
@@ -279,7 +279,7 @@ public static class RevitGetter
   /// <param name="doc">The Revit document.</param>
   public static void SetComponentNames(HashSet<Component> components, Document doc)
   {
-    var names = new Dictionary<string, Element>();
+    var elementsByIfcGuid = new Dictionary<string, Element>();
     Category category = Category.GetCategory(doc, BuiltInCategory.OST_Levels);
 
     foreach (Element element in new FilteredElementCollector(doc).WhereElementIsNotElementType())
@@ -296,7 +296,7 @@ public static class RevitGetter
         string ifcGuid = GetIfcGuid(element);
         if (!string.IsNullOrEmpty(ifcGuid))
         {
-          names[ifcGuid] = element;
+          elementsByIfcGuid[ifcGuid] = element;
         }
       }
       catch (AccessViolationException av)
@@ -324,7 +324,7 @@ public static class RevitGetter
 
     foreach (Component component in components)
     {
-      if (names.TryGetValue(component.IfcGuid, out Element element))
+      if (elementsByIfcGuid.TryGetValue(component.IfcGuid, out Element element))
       {
         component.Name = element.Name;
       }
@@ -523,8 +523,7 @@ public static class RevitGetter
 
   private static IEnumerable<View3D> Get3DViews(Document doc)
   {
-    return new FilteredElementCollector(doc).OfClass(typeof(View3D)).Select(element => new { element, view = element as View3D })
-        .Select(e => e.view);
+    return new FilteredElementCollector(doc).OfClass(typeof(View3D)).Select(element => element as View3D);
   }
 
   private static string GetRvtFilePath(string modelPath)
@@ -555,7 +554,7 @@ public static class RevitGetter
     XYZ betweenCorners = corner - oppositeCorner;
     double cameraFactor = corner.DistanceTo(oppositeCorner) / 2 * Math.Sin(betweenCorners.AngleTo(view3D.RightDirection));
 
-    ViewOrientation3D defaultView = RevitConverter.ConvertBasePoint(doc, center, view3D.ViewDirection,
+    ViewOrientation3D orientation = RevitConverter.ConvertBasePoint(doc, center, view3D.ViewDirection,
       view3D.UpDirection, false);
 
     Viewpoint viewpoint = new()
@@ -563,11 +562,11 @@ public static class RevitGetter
       CameraType = CameraType.Orthogonal
     };
 
-    if (defaultView is not null)
+    if (orientation is not null)
     {
-      viewpoint.CameraViewpoint = RevitConverter.GetVectorD3(defaultView.EyePosition);
-      viewpoint.CameraDirection = Vector3.Normalize(RevitConverter.GetVector(defaultView.ForwardDirection.Negate()));
-      viewpoint.CameraUpVector = Vector3.Normalize(RevitConverter.GetVector(defaultView.UpDirection));
+      viewpoint.CameraViewpoint = RevitConverter.GetVectorD3(orientation.EyePosition);
+      viewpoint.CameraDirection = Vector3.Normalize(RevitConverter.GetVector(orientation.ForwardDirection.Negate()));
+      viewpoint.CameraUpVector = Vector3.Normalize(RevitConverter.GetVector(orientation.UpDirection));
     }
 
     viewpoint.CameraFactor = RevitConverter.ToMeters(cameraFactor);
@@ -583,7 +582,7 @@ public static class RevitGetter
       return null;
     }
 
-    ViewOrientation3D defaultView = RevitConverter.ConvertBasePoint(doc, view3D.Origin, view3D.ViewDirection,
+    ViewOrientation3D orientation = RevitConverter.ConvertBasePoint(doc, view3D.Origin, view3D.ViewDirection,
       view3D.UpDirection, false);
 
     Viewpoint viewpoint = new()
@@ -592,11 +591,11 @@ public static class RevitGetter
       CameraFactor = 45.0
     };
 
-    if (defaultView is not null)
+    if (orientation is not null)
     {
-      viewpoint.CameraViewpoint = RevitConverter.GetVectorD3(defaultView.EyePosition);
-      viewpoint.CameraUpVector = Vector3.Normalize(RevitConverter.GetVector(defaultView.UpDirection));
-      viewpoint.CameraDirection = Vector3.Normalize(RevitConverter.GetVector(defaultView.ForwardDirection.Negate()));
+      viewpoint.CameraViewpoint = RevitConverter.GetVectorD3(orientation.EyePosition);
+      viewpoint.CameraUpVector = Vector3.Normalize(RevitConverter.GetVector(orientation.UpDirection));
+      viewpoint.CameraDirection = Vector3.Normalize(RevitConverter.GetVector(orientation.ForwardDirection.Negate()));
     }
 
     return viewpoint;
@@ -606,10 +605,9 @@ public static class RevitGetter
   {
     if (uiDoc.Selection.GetElementIds().Any())
     {
-      ElementId invalidElementId = ElementId.InvalidElementId;
       List<ElementId> elementIds = new()
       {
-        invalidElementId
+        ElementId.InvalidElementId
       };
       uiDoc.Selection.SetElementIds(elementIds);
     }

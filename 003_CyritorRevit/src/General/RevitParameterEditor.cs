@@ -166,8 +166,7 @@ namespace Cyritor.Revit.General
 
         private static void SetRevitElementNames(Element element, Document doc, ImportProcessResult processResult)
         {
-            var ElemTypeId = element.GetTypeId();
-            var revitElementType = doc.GetElement(ElemTypeId) as ElementType;
+            var revitElementType = doc.GetElement(element.GetTypeId()) as ElementType;
             processResult.RevitFamilyName = revitElementType.FamilyName;
             processResult.RevitTypeName = revitElementType.Name;
             processResult.RevitElementName = revitElementType.FamilyName + " " + revitElementType.Name;

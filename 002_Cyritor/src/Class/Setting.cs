@@ -79,10 +79,10 @@ namespace Cyritor.Class
         {
             foreach (PropertyInfo property in GetType().GetProperties())
             {
-                var value = property.GetCustomAttributes(typeof(DefaultValueAttribute), true).FirstOrDefault() as DefaultValueAttribute;
-                if (value != null)
+                var defaultValue = property.GetCustomAttributes(typeof(DefaultValueAttribute), true).FirstOrDefault() as DefaultValueAttribute;
+                if (defaultValue != null)
                 {
-                    property.SetValue(this, value.Value);
+                    property.SetValue(this, defaultValue.Value);
                 }
             }
         }

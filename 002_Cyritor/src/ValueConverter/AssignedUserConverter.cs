@@ -28,17 +28,17 @@ namespace Cyritor.ValueConverter
                 }
                 return Visibility.Collapsed;
             }
-            var collaboratorsStr = value as List<CollaboratorDto>;
-            if (collaboratorsStr != null && collaboratorsStr.Any())
+            var assignedCollaborators = value as List<CollaboratorDto>;
+            if (assignedCollaborators != null && assignedCollaborators.Any())
             {
                 if (parameter is string)
                 {
-                    var first = collaboratorsStr.First();
+                    var first = assignedCollaborators.First();
                     return CyritorViewModel.LanguageResource["AssignedTo"] as string + ": " + first.DisplayName;
                 }
-                if (collaboratorsStr.Count > 1)
+                if (assignedCollaborators.Count > 1)
                 {
-                    return "+" + (collaboratorsStr.Count - 1) + " more";
+                    return "+" + (assignedCollaborators.Count - 1) + " more";
                 }
             }
             return null;

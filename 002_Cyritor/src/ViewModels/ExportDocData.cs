@@ -191,8 +191,7 @@ namespace Cyritor.ViewModels
                 var topFolders = await m_controller.GetDtoByEndpointAsync<IReadOnlyList<FolderDto>>(endPoint).ConfigureAwait(false);
                 foreach (var folder in topFolders)
                 {
-                    var folderData = GenerateFolderDatas(folder);
-                    folderDatas.Add(folderData);
+                    folderDatas.Add(GenerateFolderDatas(folder));
                 }
 
                 FolderDatas = new ObservableCollection<FolderData>(folderDatas); // Update the FolderDatas only at the root level
@@ -234,8 +233,7 @@ namespace Cyritor.ViewModels
         public async Task UploadCheckAsync()
         {
             var endPoint = $"document/check?folderId={SelectedFolder.Id}";
-            var precheckResult = await m_controller.PostByEndpointAsync<DocumentUploadPrecheckResultDto, IEnumerable<string>>(endPoint, new[] { FileName + ".ifc" }).ConfigureAwait(false);
-            PrecheckResult = precheckResult;
+            PrecheckResult = await m_controller.PostByEndpointAsync<DocumentUploadPrecheckResultDto, IEnumerable<string>>(endPoint, new[] { FileName + ".ifc" }).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -243,10 +241,10 @@ namespace Cyritor.ViewModels
         /// </summary>
         public async Task ExportDocAsync(string folder)
         {
-            var retreEditedFilename = IsProject ? FileName : this.m_linkedName;
+            var exportedFileName = IsProject ? FileName : this.m_linkedName;
             var oldFile = Directory.GetFiles(folder, "*.*", SearchOption.TopDirectoryOnly)
                                     .Where(s => s.ToLower().EndsWith(".ifc") || s.ToLower().EndsWith(".ifcxml") || s.ToLower().EndsWith(".ifczip"))
-                                    .Where(path => path.Contains(retreEditedFilename))
+                                    .Where(path => path.Contains(exportedFileName))
                                     .FirstOrDefault();
 
             if (string.IsNullOrEmpty(oldFile)) return;

@@ -249,7 +249,7 @@ namespace Cyritor.ViewModels
             dlg.FileName = DefinedFilePath;
             if (dlg.ShowDialog() == true)
             {
-                FilePath = System.IO.Path.GetFileName(dlg.FileName);
+                FilePath = Path.GetFileName(dlg.FileName);
                 DefinedFilePath = dlg.FileName;
                 CyritorViewModel.SetUserDefinedFile(DefinedFilePath);
             }
@@ -278,7 +278,6 @@ namespace Cyritor.ViewModels
 
             try
             {
-                var projectInfo = m_syncService.CurrentProject;
                 foreach (var item in ExportDocs)
                 {
                     await item.UploadCheckAsync();
@@ -352,7 +351,7 @@ namespace Cyritor.ViewModels
             m_histories = new List<ExportHistory>();
 
             var path = GetHistoryFile();
-            if (System.IO.File.Exists(path))
+            if (File.Exists(path))
             {
                 var line = string.Empty;
                 using (var reader = new StreamReader(path))

@@ -231,7 +231,7 @@ namespace Cyritor.ViewModels
       ExportFormat = Enum.GetName(typeof(ExportFormat), Class.ExportFormat.DWG);
       m_syncService.DocumentVersionUpdated += OnUpdateDocumentVersion;
       m_syncService.FolderUpdated += OnUpdateFolder;
-      InitializeAsync();
+      Initialize();
     }
 
     public void Dispose()
@@ -241,7 +241,7 @@ namespace Cyritor.ViewModels
       m_syncService.FolderUpdated -= OnUpdateFolder;
     }
 
-    private void InitializeAsync()
+    private void Initialize()
     {
       try
       {
@@ -442,8 +442,7 @@ namespace Cyritor.ViewModels
         var url = $"folder?includeDescendants=true&$filter=isTopLevel eq true"; 
         foreach (var folder in await m_controller.GetDtoByEndpointAsync<IReadOnlyList<FolderDto>>(url).ConfigureAwait(false))
         {
-          FolderData data = GenerateFolderDatas(folder);
-          folderDatas.Add(data);
+          folderDatas.Add(GenerateFolderDatas(folder));
         }
 
         FolderDatas = new ObservableCollection<FolderData>(folderDatas);
@@ -518,8 +517,8 @@ namespace Cyritor.ViewModels
 
       if (string.IsNullOrEmpty(result))
       {
-        string msg_byCoordinates = CyritorViewModel.LanguageResource["FaileCreatePlan"] as string;
-        CyritorViewModel.AppMain.EvsazoMessage("Cyritor", msg_byCoordinates);
+        string msg_failCreatePlan = CyritorViewModel.LanguageResource["FaileCreatePlan"] as string;
+        CyritorViewModel.AppMain.EvsazoMessage("Cyritor", msg_failCreatePlan);
 
         return;
       }

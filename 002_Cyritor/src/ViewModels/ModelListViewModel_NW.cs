@@ -248,7 +248,7 @@ namespace Cyritor.ViewModels
                         var downloadedFilePath = await m_controller.GetModelPathAsync(id, modelFile.FileUrl);
                         // The downloaded file is moved, or for ifczip unpacked, to the cache path;
                         // false means nothing usable arrived and the name is reported.
-                        if (AddFileExtension(filePath, downloadedFilePath, modelFile))
+                        if (MoveDownloadedFile(filePath, downloadedFilePath, modelFile))
                         {
                             files.Add(filePath);
                             continue;
@@ -307,7 +307,7 @@ namespace Cyritor.ViewModels
         /// Puts a downloaded file at dest and returns whether it is there; source must exist, or
         /// the result is false.
         /// </summary>
-        private bool AddFileExtension(string dest, string source, ImportModelData modelFile)
+        private bool MoveDownloadedFile(string dest, string source, ImportModelData modelFile)
         {
             if (!File.Exists(source))
             {
@@ -319,10 +319,10 @@ namespace Cyritor.ViewModels
             // dest; the folder is removed afterwards.
             if (modelFile.FileExtension.Contains("ifczip"))
             {
-                var rs = Path.Combine(m_appMain.AppPath, "cache", "resources", "ifczip", Path.GetFileName(source));
+                var extractFolder = Path.Combine(m_appMain.AppPath, "cache", "resources", "ifczip", Path.GetFileName(source));
 
-                ZipFile.ExtractToDirectory(source, rs);
-                var ifcFile = Path.Combine(rs, modelFile.Name + ".ifc");
+                ZipFile.ExtractToDirectory(source, extractFolder);
+                var ifcFile = Path.Combine(extractFolder, modelFile.Name + ".ifc");
                 try
                 {
                     if (File.Exists(ifcFile))
@@ -335,7 +335,7 @@ namespace Cyritor.ViewModels
                 }
                 finally
                 {
-                    Directory.Delete(rs, true);
+                    Directory.Delete(extractFolder, true);
                 }
             }
 
@@ -390,17 +390,14 @@ namespace Cyritor.ViewModels
         {
             // Three requests run one after another; each list is set when its request finishes.
             var pid = m_project.Id;
-            var props = await m_controller.GetLabelDtoByProjectIdAsync(LabelType.Discipline, pid)
+            Disciplines = await m_controller.GetLabelDtoByProjectIdAsync(LabelType.Discipline, pid)
                 .ConfigureAwait(false);
-            Disciplines = props;
 
-            props = await m_controller.GetLabelDtoByProjectIdAsync(LabelType.Building, pid)
+            Buildings = await m_controller.GetLabelDtoByProjectIdAsync(LabelType.Building, pid)
                 .ConfigureAwait(false);
-            Buildings = props;
 
-            props = await m_controller.GetLabelDtoByProjectIdAsync(LabelType.Floor, pid)
+            Floors = await m_controller.GetLabelDtoByProjectIdAsync(LabelType.Floor, pid)
                 .ConfigureAwait(false);
-            Floors = props;
         }
 
         /// <summary>

@@ -116,8 +116,7 @@ namespace Cyritor.ViewModels
                 // The storage service is told about the login before the project request is sent.
                 await m_storageService.OnLoginAsync(user.Id);
 
-                var list = await m_apiService.GetDataByEndpointAsync<ProjectDto>("project");
-                Projects = list;
+                Projects = await m_apiService.GetDataByEndpointAsync<ProjectDto>("project");
             }
             catch (ApiRequestException ex)
             {
@@ -136,9 +135,9 @@ namespace Cyritor.ViewModels
                     ShowLoadError("ProjectListLoadFailed");
                 }
             }
-            catch (Exception firstEx)
+            catch (Exception ex)
             {
-                Log.Error(firstEx.ToString());
+                Log.Error(ex.ToString());
                 ShowLoadError("ProjectListLoadFailed");
             }
         }
@@ -149,8 +148,8 @@ namespace Cyritor.ViewModels
         private void ShowLoadError(string resource)
         {
             // Looks up the text for the given resource key and shows it as a message.
-            var dept = CyritorViewModel.LanguageResource[resource] as string;
-            CyritorViewModel.AppMain.EvsazoMessage("Cyritor", dept);
+            var message = CyritorViewModel.LanguageResource[resource] as string;
+            CyritorViewModel.AppMain.EvsazoMessage("Cyritor", message);
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace Cyritor.ViewModels
         private IssuePerClashWindow m_perWnd;
         private readonly IssuePageViewModel m_parent;
         private List<ClashResultItem> m_clashResults;
-        private UniqueData m_selectedTestName;
+        private UniqueData m_selectedTestData;
         private string m_keyword;
 
         /// <summary>
@@ -96,10 +96,10 @@ namespace Cyritor.ViewModels
 
         public UniqueData SelectedTestData
         {
-            get => m_selectedTestName;
+            get => m_selectedTestData;
             private set
             {
-                m_selectedTestName = value;
+                m_selectedTestData = value;
                 // Any assignment turns the header on, and nothing in this class turns it off
                 // again.
                 IsHeaderEnabled = true;
@@ -125,8 +125,7 @@ namespace Cyritor.ViewModels
             // When isNew is true, the create button reads CreateIssue and the per-clash button is
             // shown. Otherwise it reads CreateViewpoints and the per-clash button is Hidden, which
             // keeps its layout space.
-            var createButtonText = (isNew) ? CyritorViewModel.LanguageResource["CreateIssue"] as string : CyritorViewModel.LanguageResource["CreateViewpoints"] as string;
-            CreateButtonText = createButtonText;
+            CreateButtonText = (isNew) ? CyritorViewModel.LanguageResource["CreateIssue"] as string : CyritorViewModel.LanguageResource["CreateViewpoints"] as string;
 
             PerClashVisibility = (isNew) ? Visibility.Visible : Visibility.Hidden;
 
@@ -244,8 +243,8 @@ namespace Cyritor.ViewModels
             if (SelectedTestData == null)
                 return;
 
-            var viewpoints = GetViewpointsFromClash(obj);
-            if (viewpoints == null || !viewpoints.Any())
+            var clashViewpoints = GetViewpointsFromClash(obj);
+            if (clashViewpoints == null || !clashViewpoints.Any())
                 return;
 
             var model = new SelectIssueViewModel(m_parent);
@@ -262,11 +261,11 @@ namespace Cyritor.ViewModels
                 }
 
                 // 1件だけ追加
-                var clashViewpoints = new List<Viewpoint>();
+                var viewpoints = new List<Viewpoint>();
                 var components = new List<Component>();
-                viewpoints.ForEach(c =>
+                clashViewpoints.ForEach(c =>
                 {
-                    clashViewpoints.AddRange(c.Viewpoints);
+                    viewpoints.AddRange(c.Viewpoints);
                     components.AddRange(c.Components);
                 });
                 // The components are added to the issue object before the upload, so that
@@ -278,7 +277,7 @@ namespace Cyritor.ViewModels
                 // The continuation runs on the UI synchronization context, so AddToClash runs on
                 // the UI thread. A null result means AddIssue failed and has already logged the
                 // error.
-                await AddIssue(model.SelectedIssue, clashViewpoints).ContinueWith(r => {
+                await AddIssue(model.SelectedIssue, viewpoints).ContinueWith(r => {
                     if (r.Result != null)
                     {
                         m_parent.AddToClash(r.Result);
@@ -306,7 +305,7 @@ namespace Cyritor.ViewModels
             }
             catch (Exception e)
             {
-                Log.Error($"Can't add clash to an issue.", e);
+                Log.Error("Can't add clash to an issue.", e);
             }
             return null;
         }
@@ -328,7 +327,7 @@ namespace Cyritor.ViewModels
                     return null;
 
                 // IDを取得
-                var guids = GetSelectedNames(selectedNodes);
+                var guids = GetSelectedGuids(selectedNodes);
 
                 // 検索結果をBCF形式に変換
                 return m_parent.GetViewpointsFromClash(SelectedTestData.Guid, guids);
@@ -352,7 +351,7 @@ namespace Cyritor.ViewModels
         /// 選択したノードからGUIDを取得
         /// </summary>
         /// <param name="nodes"></param>
-        private List<Guid> GetSelectedNames(IEnumerable<TreeListView.TreeNode> nodes)
+        private List<Guid> GetSelectedGuids(IEnumerable<TreeListView.TreeNode> nodes)
         {
             // Builds the GUID list without duplicates between parent and child nodes. A node with
             // children always adds its own GUID. A leaf whose parent has no parent is always
